@@ -29,18 +29,10 @@ namespace Tests
             gateway.Dispose();
         }
 
-        int Login(string password)
-        {
-            object dataOut;
-            string error;
-            cliente.Set_Appserver("localhost", servidor.Puerto);
-            return cliente.ProgramLogin(new object[] { "ana", password }, out dataOut, out error);
-        }
-
         [Fact]
         public void ConectaYCierra()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             gateway.Dispose();
             Assert.Throws<COMException>(() => cliente.BuscarFechaServidor());
         }
@@ -60,7 +52,7 @@ namespace Tests
         [Fact]
         public void LeeDatosDelProveedor()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             int errores;
             object owner = null;
             proveedor.AS_ApplyUpdates("clientes", new byte[] { 1, 2, 3 }, 0, out errores, ref owner);
@@ -80,7 +72,7 @@ namespace Tests
         [Fact]
         public void EscribeDatosDelProveedor()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             int errores;
             object owner = null;
             Assert.Equal(DBNull.Value, proveedor.AS_ApplyUpdates("pedidos", new byte[] { 9 }, 0, out errores, ref owner));
@@ -93,14 +85,14 @@ namespace Tests
         [Fact]
         public void BuscarFechaServidor()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             Assert.InRange(cliente.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         }
 
         [Fact]
         public void Generic()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             object dataOut;
             Assert.Equal(2, cliente.Generic(new object[] { "a", 1 }, out dataOut));
             Assert.Equal(new object[] { "a", 1 }, dataOut);
@@ -109,7 +101,7 @@ namespace Tests
         [Fact]
         public void EjecutarSQL()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             object dataOut;
             string error;
             Assert.Equal(1, cliente.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
@@ -119,7 +111,7 @@ namespace Tests
         [Fact]
         public void PathsYSalidasDelPrograma()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             object dataOut;
             cliente.BuscarPathProgramaArreglo(new object[] { "NOM01", "NOM02" }, "/programas", "A", "ana", out dataOut);
             Assert.Equal(new object[] { "/programas/NOM01", "/programas/NOM02" }, dataOut);
@@ -130,7 +122,7 @@ namespace Tests
         [Fact]
         public void AsignaEmpresa()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             object dataOut;
             string error;
             cliente.AsignaEmpresa(new object[] { "EMP1" });
@@ -141,14 +133,14 @@ namespace Tests
         [Fact]
         public void GenerarRMT()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             Assert.Equal(3, cliente.GenerarRMT(new object[] { 1, 2, 3 }));
         }
 
         [Fact]
         public void ProcesaArchivosYSigueElProgreso()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             object dataOut;
             string error;
             Assert.Equal(1, cliente.ProcesarArchivos(new object[] { "a.txt" }, out dataOut, out error));
@@ -160,7 +152,7 @@ namespace Tests
         [Fact]
         public void FaultDelServicioLlegaComoCOMException()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             object parametros = null, owner = null;
             COMException e = Assert.Throws<COMException>(() => proveedor.AS_Execute("pedidos", "", ref parametros, ref owner));
             Assert.Equal("CommandText is empty for provider pedidos", e.Message);
@@ -169,7 +161,7 @@ namespace Tests
         [Fact]
         public void NormalizaEntradasInofensivas()
         {
-            Login("clave");
+            servidor.Conectar(cliente);
             object dataOut;
             Assert.Equal(1, cliente.Generic(DBNull.Value, out dataOut));
             Assert.Equal(new object[] { "" }, dataOut);
@@ -196,18 +188,10 @@ namespace Tests
             servidor.Dispose();
         }
 
-        int Login(string password)
-        {
-            object dataOut;
-            string error;
-            return gateway.ProgramLogin(new object[] { "ana", password }, out dataOut, out error);
-        }
-
         [Fact]
         public void ReintentaTrasReconectarYVolverALoguear()
         {
-            gateway.Set_Appserver("localhost", servidor.Puerto);
-            Login("clave");
+            servidor.Conectar(gateway);
             servidor.Reiniciar();
             object dataOut;
             string error;
@@ -218,8 +202,7 @@ namespace Tests
         [Fact]
         public void GenericNoReintenta()
         {
-            gateway.Set_Appserver("localhost", servidor.Puerto);
-            Login("clave");
+            servidor.Conectar(gateway);
             servidor.Reiniciar();
             object dataOut;
             COMException e = Assert.Throws<COMException>(() => gateway.Generic(new object[] { "a" }, out dataOut));
@@ -229,12 +212,11 @@ namespace Tests
         [Fact]
         public void ReloginRechazadoLanzaCOMException()
         {
-            gateway.Set_Appserver("localhost", servidor.Puerto);
-            Login("clave");
-            Login("");
-            servidor.Reiniciar();
+            servidor.Conectar(gateway);
             object dataOut;
             string error;
+            gateway.ProgramLogin(new object[] { "ana", "" }, out dataOut, out error);
+            servidor.Reiniciar();
             COMException e = Assert.Throws<COMException>(() => gateway.Progreso(new object[] { "a" }, out dataOut, out error));
             Assert.Equal("User and password are required", e.Message);
         }
@@ -243,8 +225,7 @@ namespace Tests
         public void LoginSinServidorDevuelveCero()
         {
             // After a first call, Mono's channel to a killed server times out at once.
-            gateway.Set_Appserver("localhost", servidor.Puerto);
-            Login("clave");
+            servidor.Conectar(gateway);
             servidor.Detener();
             object dataOut;
             string error;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using EvtaRio;
 
 namespace Tests
 {
@@ -22,6 +23,17 @@ namespace Tests
             Puerto = ((IPEndPoint)libre.LocalEndpoint).Port.ToString();
             libre.Stop();
             Iniciar();
+        }
+
+        /// <summary>
+        /// Connects the client to this server and logs in, as a COM client does first.
+        /// </summary>
+        public void Conectar(IMelteNor cliente)
+        {
+            object dataOut;
+            string error;
+            cliente.Set_Appserver("localhost", Puerto);
+            cliente.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error);
         }
 
         void Iniciar()

@@ -38,9 +38,15 @@ namespace AppServer
                 throw new FaultException("A login is required before this operation");
         }
 
-        object[] ConEmpresa(object[] items)
+        /// <summary>
+        /// Gives back the items that arrived with the session's company.
+        /// </summary>
+        int ConEmpresa(object[] items, out object[] dataOut, out string error)
         {
-            return items.Concat(new[] { empresa }).ToArray();
+            RequiereLogin();
+            dataOut = items.Concat(new[] { empresa }).ToArray();
+            error = "";
+            return items.Length;
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -152,26 +158,17 @@ namespace AppServer
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            RequiereLogin();
-            pDataOUT = ConEmpresa(pDataIN);
-            pStError = "";
-            return pDataIN.Length;
+            return ConEmpresa(pDataIN, out pDataOUT, out pStError);
         }
 
         public int ProcesarArchivos(object[] pDataIn, out object[] pDataOut, out string pStError)
         {
-            RequiereLogin();
-            pDataOut = ConEmpresa(pDataIn);
-            pStError = "";
-            return pDataIn.Length;
+            return ConEmpresa(pDataIn, out pDataOut, out pStError);
         }
 
         public int Progreso(object[] pDataIn, out object[] pDataOut, out string pStError)
         {
-            RequiereLogin();
-            pDataOut = ConEmpresa(pDataIn);
-            pStError = "";
-            return pDataIn.Length;
+            return ConEmpresa(pDataIn, out pDataOut, out pStError);
         }
     }
 }
