@@ -92,13 +92,10 @@ namespace EvtaRio
                     return DBNull.Value;
                 return temp;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception)
             {
-                InicializaServer();
-                object temp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (temp == null)
-                    return DBNull.Value;
-                return temp;
+                // A timeout is not retried: the server may already have applied the delta.
+                throw new COMException(exception.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -321,9 +318,8 @@ namespace EvtaRio
             catch (CommunicationException exception)
             {
                 // Connection and timeout errors are not thrown here. The method returns 0, with
-                // the boxed integer 0 as output and the exception text as error. Because of this,
-                // a login that fails inside InicializaServer returns 0 rather than 1 and does not
-                // raise an error there.
+                // the boxed integer 0 as output and the exception text as error. InicializaServer
+                // tells such a login from a successful one by that output.
                 p_data_out = 0;
                 p_txtError = exception.Message;
                 return 0;
@@ -532,14 +528,10 @@ namespace EvtaRio
                 pDataOUT = dtOut;
                 return retorna;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception)
             {
-                InicializaServer();
-                object[] dtIn = (object[])pDataIN;
-                object[] dtOut;
-                int retorna = com.EjecutarSQL(dtIn, out dtOut, out pStError);
-                pDataOUT = dtOut;
-                return retorna;
+                // A timeout is not retried: the server may already have run the statement.
+                throw new COMException(exception.GetType().FullName + "  " + Message);
             }
             catch (Exception exception)
             {
@@ -619,25 +611,28 @@ namespace EvtaRio
 
         /// <summary>
         /// Order matters. The channel is rebuilt with the saved endpoint values before login, since
-        /// the new session has no login yet. Only a return value of 1 is treated as a failed login,
-        /// and it raises a COMException carrying the server's error text.
+        /// the new session has no login yet. A return value of 1, or a connection error or timeout
+        /// during the login, raises a COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
         /// The values are kept so that InicializaServer can rebuild the same channel later. Each
-        /// call replaces the current channel with a new one.
+        /// call replaces the current channel with a new one and aborts the old one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            IClientChannel anterior = com as IClientChannel;
             com = new ServiceWrapper<ServiceReference.IMelteNorWCF>(valueA, valueB).Channel;
+            if (anterior != null)
+                anterior.Abort();
         }
 
         public void Dispose()

@@ -8,18 +8,18 @@ namespace Tests
 {
     /// <summary>
     /// Drives MelteNor as a COM client does, against the stand-in server: Set_Appserver,
-    /// ProgramLogin, then the call.
+    /// ProgramLogin, then the call. Each test has a server of its own, since Mono's listener
+    /// drops a new connection that comes from the client port of a session it has not yet closed.
     /// </summary>
-    public class MelteNorTests : IClassFixture<Servidor>, IDisposable
+    public class MelteNorTests : IDisposable
     {
-        readonly Servidor servidor;
+        readonly Servidor servidor = new Servidor();
         readonly MelteNor gateway = new MelteNor();
         readonly IMelteNor cliente;
         readonly IAppServer proveedor;
 
-        public MelteNorTests(Servidor servidor)
+        public MelteNorTests()
         {
-            this.servidor = servidor;
             cliente = gateway;
             proveedor = gateway;
         }
@@ -27,6 +27,7 @@ namespace Tests
         public void Dispose()
         {
             gateway.Dispose();
+            servidor.Dispose();
         }
 
         [Fact]
@@ -195,18 +196,34 @@ namespace Tests
             servidor.Reiniciar();
             object dataOut;
             string error;
-            Assert.Equal(1, gateway.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-            Assert.Equal(new object[] { "select 1", null }, dataOut);
+            Assert.Equal(1, gateway.Progreso(new object[] { "a.txt" }, out dataOut, out error));
+            Assert.Equal(new object[] { "a.txt", null }, dataOut);
         }
 
+        /// <summary>
+        /// Generic never retries. The writes don't retry on a timeout, since the server may
+        /// already have run them.
+        /// </summary>
         [Fact]
-        public void GenericNoReintenta()
+        public void NoReintentanTrasUnTimeout()
         {
-            servidor.Conectar(gateway);
-            servidor.Reiniciar();
-            object dataOut;
-            COMException e = Assert.Throws<COMException>(() => gateway.Generic(new object[] { "a" }, out dataOut));
-            Assert.EndsWith("Exception" + "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
+            object dataOut, owner = null;
+            string error;
+            int errores;
+            Action[] llamadas =
+            {
+                () => gateway.Generic(new object[] { "a" }, out dataOut),
+                () => gateway.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error),
+                () => gateway.AS_ApplyUpdates("pedidos", new byte[] { 9 }, 0, out errores, ref owner),
+            };
+            foreach (Action llamada in llamadas)
+            {
+                servidor.Conectar(gateway);
+                servidor.Reiniciar();
+                COMException e = Assert.Throws<COMException>(llamada);
+                Assert.StartsWith("System.TimeoutException", e.Message);
+                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
+            }
         }
 
         [Fact]
