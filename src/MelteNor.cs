@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.Design.Serialization;
 using Midas;
 using KactusDiscovery;
 using System.ServiceModel;
