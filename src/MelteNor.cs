@@ -14,7 +14,7 @@ namespace EvtaRio
     [ComVisible(true)]
     public interface IMelteNor
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -53,8 +53,8 @@ namespace EvtaRio
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         public MelteNor()
         {
@@ -615,7 +615,7 @@ namespace EvtaRio
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
@@ -624,12 +624,12 @@ namespace EvtaRio
         /// The values are kept so that InicializaServer can rebuild the same channel later. Each
         /// call replaces the current channel with a new one and aborts the old one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             IClientChannel anterior = com as IClientChannel;
-            com = new ServiceWrapper<ServiceReference.IMelteNorWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IMelteNorWCF>(pStServidor, pStPuerto).Channel;
             if (anterior != null)
                 anterior.Abort();
         }
