@@ -349,9 +349,9 @@ namespace EvtaRio
                 objParametros = (object[])pDataIN;
             try
             {
-                object[] pDataOut;
-                int retorna = com.Generic(objParametros, out pDataOut);
-                pDataOUT = pDataOut;
+                object[] dtOut;
+                int retorna = com.Generic(objParametros, out dtOut);
+                pDataOUT = dtOut;
                 return retorna;
             }
             catch (FaultException exception)
@@ -455,9 +455,7 @@ namespace EvtaRio
         {
             try
             {
-                object[] pDataIn = (object[])pDataIN;
-                int retorna = com.GenerarRMT(pDataIn);
-                return retorna;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException exception)             
             {
@@ -481,8 +479,7 @@ namespace EvtaRio
         {
             try
             {
-                object[] pDataIN_ = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN_);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException exception)
             {
