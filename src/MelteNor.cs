@@ -305,9 +305,9 @@ namespace EvtaRio
                 //Guardamos el data_in por cualquier error de CommunicationException y TimeoutException
                 g_data_in = p_data_in;     
                 object[] objParametros = (object[])p_data_in;
-                object[] obtDataOut;
-                int Retorna = com.ProgramLogin(objParametros, out obtDataOut, out p_txtError);
-                p_data_out = obtDataOut;
+                object[] objDataOut;
+                int Retorna = com.ProgramLogin(objParametros, out objDataOut, out p_txtError);
+                p_data_out = objDataOut;
                 return Retorna;
             }
             catch (FaultException exception)
